@@ -91,6 +91,7 @@ public class WeaponStatsGenerator : MonoBehaviour
         affixes.Clear();
         criticalHitChanceIncrease = 0f;
         affixDamageIncrease = 0f;
+        evadeChance = 0f;
         // Crit chance is rebuilt from the base because all affixes contributing to it are being
         // replaced.
         criticalHitChance = criticalHitChanceBase;
@@ -467,7 +468,7 @@ public class WeaponStatsGenerator : MonoBehaviour
                 if (quality <= 3)
                 {
                     affix.value = 20; // Chance to negate a single attack: 20%
-                    // Overwrites evadeChance; it is not reset on reroll.
+                    // Overwrites evadeChance.
                     evadeChance = 20;
                 }
                 else

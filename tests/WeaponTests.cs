@@ -107,6 +107,7 @@ public class WeaponTests
             Assert.Equal(count, stats.affixes.Count);
             Assert.Equal(1, stats.reforgeCount);
             Assert.Equal(5f + Sum(stats.affixes, AffixType.CritialHitChance), stats.criticalHitChance);
+            Assert.Equal(Sum(stats.affixes, AffixType.EvadeAttack), stats.evadeChance);
             float scale = (float)(Math.Pow(1.22, stats.level - 1) + Math.Exp(0.12 * stats.quality) - 1);
             float boost = Sum(stats.affixes, AffixType.BaseDamageBoost) / 100f;
             Assert.Equal(20f * scale * (1f + boost), stats.trueDamage, 0.01f);
