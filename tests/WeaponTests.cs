@@ -28,7 +28,6 @@ public class WeaponTests
     static WeaponStatsGenerator Fixed(WeaponStatsGenerator.DamageType type, int level, int quality, int depth, params Affix[] affixes)
     {
         var stats = Program.MakeWeapon(type, 10f, 30f).stats;
-        stats.criticalHitChance = stats.criticalHitChanceBase;
         stats.level = level;
         stats.quality = quality;
         stats.depth = depth;
