@@ -162,14 +162,13 @@ public class WeaponStatsGenerator : MonoBehaviour
         }
         else if (depth <= 15)
         {
-            int levelsUnlockedIn15 = (depth - 5) / 2; // Begins upgrading every 2 levels past depth 5
-            return 5 + levelsUnlockedIn15;
+            int levelsUnlockedPastDepth5 = (depth - 5) / 2; // Begins upgrading every 2 levels past depth 5
+            return 5 + levelsUnlockedPastDepth5;
         }
         else
         {
-            int levelsUnlockedInDepth20 = (depth - 15) / 3; // Begins upgrading every 3 levels past depth 15
-            int levelsUnlockedIn20 = Math.Min(10 + levelsUnlockedInDepth20, 15);
-            return levelsUnlockedIn20;
+            int levelsUnlockedPastDepth15 = (depth - 15) / 3; // Begins upgrading every 3 levels past depth 15
+            return Math.Min(10 + levelsUnlockedPastDepth15, 15);
         }
     }
 
