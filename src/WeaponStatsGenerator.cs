@@ -384,12 +384,12 @@ public class WeaponStatsGenerator : MonoBehaviour
         switch (type)
         {
             case AffixType.BaseDamageBoost:
-                float randomRoll1 = UnityEngine.Random.value;
+                float boostRoll = UnityEngine.Random.value;
                 affix.value =
                     quality >= 3
-                        ? (randomRoll1 <= 0.1f) ? 45 :
-                            (randomRoll1 <= 0.7f) ? 20 : 10
-                        : (randomRoll1 <= 0.15f) ? 20 : 10;
+                        ? (boostRoll <= 0.1f) ? 45 :
+                            (boostRoll <= 0.7f) ? 20 : 10
+                        : (boostRoll <= 0.15f) ? 20 : 10;
                 // Quality 4 adds 10 and quality 5 adds 20 to the rolled value.
                 if (quality >= 4) affix.value += (10 * (quality - 3));
                 // Overwrites rather than adds; only the most recently generated damage boost
@@ -404,8 +404,8 @@ public class WeaponStatsGenerator : MonoBehaviour
 
                 // The filter excludes enemies already targeted by other affixes.
                 affix.targetEnemy = availableEnemies[UnityEngine.Random.Range(0, availableEnemies.Count)];
-                float randomRoll = UnityEngine.Random.value;
-                affix.value = (randomRoll <= 0.1f) ? 40 : 20;
+                float enemyTypeRoll = UnityEngine.Random.value;
+                affix.value = (enemyTypeRoll <= 0.1f) ? 40 : 20;
                 break;
             case AffixType.DamageVsEffect:
                 List<string> availableEffects = new List<string> { "bleeding", "chilled", "burning", "poisoned" }
@@ -415,12 +415,12 @@ public class WeaponStatsGenerator : MonoBehaviour
                 // Effect lists are filtered against all affixes' targetEffect, so DamageVsEffect
                 // and ApplyEffect names are kept distinct ("bleeding" vs "bleed").
                 affix.targetEffect = availableEffects[UnityEngine.Random.Range(0, availableEffects.Count)];
-                float randomRoll2 = UnityEngine.Random.value;
-                if (randomRoll2 <= 0.05f)
+                float effectRoll = UnityEngine.Random.value;
+                if (effectRoll <= 0.05f)
                     affix.value = 35; // 5% chance for +35%
-                else if (randomRoll2 <= 0.15f)
+                else if (effectRoll <= 0.15f)
                     affix.value = 25; // 10% chance for +25%
-                else if (randomRoll2 <= 0.40f)
+                else if (effectRoll <= 0.40f)
                     affix.value = 15; // 25% chance for +15%
                 else
                     affix.value = 10; // 60% chance for +10%
@@ -431,19 +431,19 @@ public class WeaponStatsGenerator : MonoBehaviour
                                                 .ToList();
 
                 affix.targetEffect = availableEffectsToApply[UnityEngine.Random.Range(0, availableEffectsToApply.Count)];
-                float randomRoll3 = UnityEngine.Random.value;
-                if (randomRoll3 <= 0.1)
+                float applyEffectRoll = UnityEngine.Random.value;
+                if (applyEffectRoll <= 0.1)
                     affix.value = 30; // 10% chance for Apply Effect +30%
-                else if (randomRoll3 <= 0.40)
+                else if (applyEffectRoll <= 0.40)
                     affix.value = 20; // 30% chance for Apply Effect +20%
                 else
                     affix.value = 10; // 60% chance for Apply Effect +10%
                 break;
             case AffixType.CritialHitChance:
-                float rollValue = UnityEngine.Random.value;
-                if (rollValue <= 0.055f)
+                float critRoll = UnityEngine.Random.value;
+                if (critRoll <= 0.055f)
                     affix.value = quality >= 3 ? 35 : 25; // 5.5% chance for critical +25% or +35%
-                else if (rollValue <= 0.255f)
+                else if (critRoll <= 0.255f)
                     affix.value = 10; // 20% chance for crit chance +10%
                 else
                     affix.value = 5; // 74.5% chance for crit chance +5%
@@ -453,10 +453,10 @@ public class WeaponStatsGenerator : MonoBehaviour
                 criticalHitChanceIncrease += affix.value;
                 break;
             case AffixType.BelowHalfHealthBoost:
-                float randomRoll5 = UnityEngine.Random.value;
+                float lowHealthRoll = UnityEngine.Random.value;
                 if (quality >= 3)
                 {
-                    affix.value = (randomRoll5 <= 0.1f) ? 20 : 10;
+                    affix.value = (lowHealthRoll <= 0.1f) ? 20 : 10;
                 }
                 else
                 {
@@ -477,8 +477,8 @@ public class WeaponStatsGenerator : MonoBehaviour
                 }
                 break;
             case AffixType.EmpowerAttack:
-                float randomRoll4 = UnityEngine.Random.value;
-                affix.value = (randomRoll4 <= 0.1f) ? 8 : 4;
+                float empowerRoll = UnityEngine.Random.value;
+                affix.value = (empowerRoll <= 0.1f) ? 8 : 4;
                 break;
             case AffixType.ChainLightning:
                 switch (quality)
