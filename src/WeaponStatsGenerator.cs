@@ -77,7 +77,7 @@ public class WeaponStatsGenerator : MonoBehaviour
         affixCount = ChooseAffixCount();
         for (int i = affixes.Count; i < affixCount; i++)
         {
-            affixes.Add(ChooseAffixes());
+            affixes.Add(ChooseAffix());
         }
         criticalHitChance += criticalHitChanceIncrease;
         InitializeDamage();
@@ -99,7 +99,7 @@ public class WeaponStatsGenerator : MonoBehaviour
         // Add same number of new Affixes
         for (int i = 0; i < affixCount; i++)
         {
-            affixes.Add(ChooseAffixes());
+            affixes.Add(ChooseAffix());
         }
         criticalHitChance += criticalHitChanceIncrease;
         // Incremented before the reforge price is recomputed, so the new price reflects the next
@@ -527,7 +527,7 @@ public class WeaponStatsGenerator : MonoBehaviour
         { DamageType.Mace, new[] { (AffixType.ApplyEffect, "") } },
         { DamageType.Dagger, new[] { (AffixType.OnKillSpeedBoost, "") } }
     };
-    private Affix ChooseAffixes()
+    private Affix ChooseAffix()
     {
         var affixWeights = new Dictionary<AffixType, float>
         {
