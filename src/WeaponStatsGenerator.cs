@@ -116,7 +116,7 @@ public class WeaponStatsGenerator : MonoBehaviour
     {
         // attackFrames is in 60 fps frames; e.g. 30 frames gives 0.5 s, so baseDamage 10 yields 20
         // DPS. Zero attackFrames divides by zero.
-        baseDPS = (baseDamage / ((attackFrames / 60f)));
+        baseDPS = baseDamage / (attackFrames / 60f);
         // Level 1 adds nothing; level 5 adds 1.22^4 - 1, about 1.22.
         float levelIncrease = Mathf.Pow(1.22f, level - 1) - 1f;
         // Quality 5 adds e^0.6 - 1, about 0.82.
